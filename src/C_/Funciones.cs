@@ -44,7 +44,7 @@ namespace Funcion
                 if ((having.Trim()) != "")
                     sql = (sql + " HAVING " + having);
                 da = new SqlDataAdapter(sql, cnn);
-                cmd.CommandTimeout = 100000000;                
+                da.SelectCommand.CommandTimeout = 100000000;                
                 da.Fill(dt);
                 Table = dt;
                 return Table;

@@ -106,6 +106,20 @@ namespace Funcion
 			}
 		}
 
+		private string ExecuteScalar(string sql)
+		{
+			cnn = ser.Abrir();
+			try
+			{
+				cmd = new SqlCommand(sql, cnn);
+				return Conversions.ToString(cmd.ExecuteScalar());
+			}
+			finally
+			{
+				ser.Cerrar(ref cnn);
+			}
+		}
+
 		public object generar(string enlace)
 		{
 			BarcodeWriter barcodeWriter = new BarcodeWriter();
