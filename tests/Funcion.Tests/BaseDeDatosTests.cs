@@ -21,8 +21,8 @@ namespace Funcion.Tests
         private void Comprobantes()
         {
             Assert.True(funcion.Insertar("DELETE FROM TIPOCOMPROBANTE; DELETE FROM DETPC; DELETE FROM PC; " +
-                "INSERT INTO TIPOCOMPROBANTE VALUES (1, 101, 1, 0, 0, 1), (2, 102, 0, 0, 0, 1), (3, 103, 0, 1, 0, 1), (4, 104, 0, 1, 1, 0), (6, 106, 0, 1, 0, 1); " +
-                "INSERT INTO DETPC VALUES (1, 1, 'CAJA1', 2, 'EPSON ', 40, 111), (1, 1, 'CAJA1', 4, 'PDF', 5, 444), (1, 1, 'CAJA1', 6, 'PDF', 80, 666), " +
+                "INSERT INTO TIPOCOMPROBANTE VALUES (1, 101, 1, 0, 0, 1), (2, 102, 0, 0, 0, 1), (3, 103, 0, 1, 0, 1), (4, 104, 0, 1, 1, 0), (6, 106, 0, 1, 0, 1), (7, 107, 0, 1, 1, 0); " +
+                "INSERT INTO DETPC VALUES (1, 1, 'CAJA1', 2, 'EPSON ', 40, 111), (1, 1, 'CAJA1', 7, 'PDF', 5, 777), (1, 1, 'CAJA1', 6, 'PDF', 80, 666), " +
                 "(2, 1, 'CAJA2', 2, 'OKI', 9, 222); " +
                 "INSERT INTO PC VALUES ('CAJA1', 1, 1), ('CAJA2', 1, 0)"));
         }
@@ -83,7 +83,7 @@ namespace Funcion.Tests
             Comprobantes();
             const string tabla = "DETPC D JOIN TIPOCOMPROBANTE TC ON TC.CODCOMPROBANTE = D.CODCOMPROBANTE";
             DataTable grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "1", 0, Campo1: "D.IP");
-            Assert.Equal(new[] { "2 40 EPSON CAJA1 102", "4 5 PDF CAJA1 104", "6 80 PDF CAJA1 106" },
+            Assert.Equal(new[] { "2 40 EPSON CAJA1 102", "6 80 PDF CAJA1 106", "7 5 PDF CAJA1 107" },
                 grilla.Rows.Cast<DataRow>().Select(f => string.Join(" ", f["CODIGO"], f["NUMCODIGO"], f["DESCRIPCION"], f["CAMPO1"], f["CAMPO5"])).OrderBy(f => f));
             grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "2", 0, "D.CODCOMPROBANTE = 2 AND CODEMPRESA =");
             Assert.Equal("OKI", Assert.Single(grilla.Rows.Cast<DataRow>())["DESCRIPCION"]);
@@ -99,7 +99,7 @@ namespace Funcion.Tests
             Assert.False(funcion.esElectronico(1));
             Assert.Equal(6, funcion.codcomprobante(3));
             Assert.Equal(2, funcion.codcomprobante(2));
-            Assert.Equal("4", funcion.VerificarComprobante("4"));
+            Assert.Equal("7", funcion.VerificarComprobante("4"));
             Assert.Equal("3", funcion.VerificarComprobante("3"));
             Assert.Equal(6, funcion.codcomprobante_2("CAJA1", 1));
             Assert.Equal(2, funcion.codcomprobante_2("CAJA2", 1));
