@@ -46,6 +46,10 @@ class Sesion(TcpClient cliente, string baseDeDatos)
             }
             catch (EndOfStreamException) { }
             catch (IOException) { }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e.Message);
+            }
         }
     }
 
