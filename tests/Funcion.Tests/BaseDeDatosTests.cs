@@ -11,13 +11,6 @@ namespace Funcion.Tests
     {
         private readonly Funcion funcion = new Funcion();
 
-        private static object Consultar(string sql)
-        {
-            SqlConnection cnn = new BD.ABD().Abrir();
-            using (cnn)
-                return new SqlCommand(sql, cnn).ExecuteScalar();
-        }
-
         private void Comprobantes()
         {
             Assert.True(funcion.Insertar("DELETE FROM TIPOCOMPROBANTE; DELETE FROM DETPC; DELETE FROM PC; " +
@@ -31,7 +24,8 @@ namespace Funcion.Tests
         public void InsertarConfirmaLaSentencia()
         {
             Assert.True(funcion.Insertar("DELETE FROM PC; INSERT INTO PC VALUES ('CAJA9', 3, 1)"));
-            Assert.Equal(3L, Convert.ToInt64(Consultar("SELECT CODSUCURSAL FROM PC WHERE IP = 'CAJA9'")));
+            using (SqlConnection cnn = new BD.ABD().Abrir())
+                Assert.Equal(3L, Convert.ToInt64(new SqlCommand("SELECT CODSUCURSAL FROM PC WHERE IP = 'CAJA9'", cnn).ExecuteScalar()));
         }
 
         [Fact]
