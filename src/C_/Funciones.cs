@@ -43,6 +43,8 @@ namespace Funcion
                     sql = (sql + " GROUP BY " + groupby);
                 if ((having.Trim()) != "")
                     sql = (sql + " HAVING " + having);
+                if ((ordenby.Trim()) != "")
+                    sql = (sql + " ORDER BY " + ordenby);
                 da = new SqlDataAdapter(sql, cnn);
                 da.SelectCommand.CommandTimeout = 100000000;                
                 da.Fill(dt);
@@ -55,6 +57,10 @@ namespace Funcion
             {
 
                 Interaction.MsgBox(ex.ToString());
+            }
+            finally
+            {
+                ser.Cerrar(ref cnn);
             }
             return Table;
         }
@@ -95,7 +101,7 @@ namespace Funcion
                 Interaction.MsgBox(ex.ToString());
 
             }
-            finally { }
+            finally { ser.Cerrar(ref cnn); }
             return Convert.ToString(0);
         }
 
@@ -115,7 +121,7 @@ namespace Funcion
             fila["Codigo"] = "0";
             dt.Rows.Add(fila);
             dt.DefaultView.Sort = "Codigo";
-            dt = dt.DefaultView.Table.Copy();
+            dt = dt.DefaultView.ToTable();
             ds.Tables.Add(dt.Copy());
             ser.Cerrar(ref cnn);
             return ds;
@@ -179,7 +185,7 @@ namespace Funcion
                 sql = "SELECT RTRIM(S.NUMSISTEMAS) AS NUMSISTEMAS, RTRIM(S.DESSISTEMAS) AS DESSISTEMAS, S.VERSION AS NROVERSION /*,  " + " CONVERT(DATE,S.FECHAACTUALIZACION,103) AS FECHA, CONVERT(DATETIME,S.FECHAACTUALIZACION,103) AS HORA,  S.FECHAACTUALIZACION*/  " + " FROM SISTEMAS S" + " WHERE " + " S.CODSISTEMAS = " + Conversions.ToString(Codigo_De_Sistemas) + " ";
                 cmdfecha.Connection = cnnfecha;
                 cmdfecha.CommandText = sql;
-                dr = cmdfecha.ExecuteReader();
+                dr = cmdfecha.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception ex)
             {
@@ -203,7 +209,7 @@ namespace Funcion
             fila["Codigo"] = "0";
             dt.Rows.Add(fila);
             dt.DefaultView.Sort = "Codigo";
-            dt = dt.DefaultView.Table.Copy();
+            dt = dt.DefaultView.ToTable();
             ds.Tables.Add(dt.Copy());
             ser.Cerrar(ref cnn);
             return ds;
@@ -226,7 +232,7 @@ namespace Funcion
             fila["Codigo"] = "0";
             dt.Rows.Add(fila);
             dt.DefaultView.Sort = "Codigo";
-            dt = dt.DefaultView.Table.Copy();
+            dt = dt.DefaultView.ToTable();
             ds.Tables.Add(dt.Copy());
             ser.Cerrar(ref cnn);
             return ds;
@@ -250,7 +256,7 @@ namespace Funcion
             fila["Codigo"] = "0";
             dt.Rows.Add(fila);
             dt.DefaultView.Sort = "Codigo";
-            dt = dt.DefaultView.Table.Copy();
+            dt = dt.DefaultView.ToTable();
             ds.Tables.Add(dt.Copy());
             ser.Cerrar(ref cnn);
             return ds;
@@ -262,18 +268,17 @@ namespace Funcion
             ser = new ABD();
             cnn = ser.Abrir();
             sql = "";
-            sql = "SELECT ISNULL(NROTIMBRADO,0)AS TIMBRADO FROM DETPC WHERE CODEMPRESA = "
-                + codigo_empresa
-                + " AND CODSUCURSAL= "
-                + codSucursal
-                + " AND CODCOMPROBANTE = "
-                + codComprobante
-                + " AND IP =  "
-                + ipMaq 
-                + "";
+            sql = "SELECT ISNULL(NROTIMBRADO,0)AS TIMBRADO FROM DETPC WHERE CODEMPRESA = @empresa"
+                + " AND CODSUCURSAL= @sucursal"
+                + " AND CODCOMPROBANTE = @comprobante"
+                + " AND IP = @ip";
             try
             {
                 cmd = new SqlCommand(sql, cnn);
+                cmd.Parameters.AddWithValue("@empresa", codigo_empresa ?? "");
+                cmd.Parameters.AddWithValue("@sucursal", codSucursal ?? "");
+                cmd.Parameters.AddWithValue("@comprobante", codComprobante ?? "");
+                cmd.Parameters.AddWithValue("@ip", ipMaq ?? "");
                 cmd.CommandTimeout = 3000000;
                 dr = cmd.ExecuteReader();
                 try
@@ -294,7 +299,7 @@ namespace Funcion
                 }
 
             }
-            finally { }
+            finally { ser.Cerrar(ref cnn); }
         }
 
 
@@ -307,6 +312,7 @@ namespace Funcion
             sql = "select rtrim(DESMOTIVOEMISION) as Nombre, CODMOTIVOEMISION as Codigo from MOTIVOEMISION WHERE CODTIPOMOTIVO = 7 ORDER BY CODIGO";
             da = new SqlDataAdapter(sql, cnn);
             da.Fill(dt);
+            ser.Cerrar(ref cnn);
             return dt;
         }
     }

@@ -64,7 +64,7 @@ namespace Funcion
 		{
 			cnn = ser.Abrir();
 			SqlCommand sqlCommand = cnn.CreateCommand();
-			b = Conversions.ToString(DateTime.Parse(Conversions.ToString(DateAndTime.Now), formato));
+			b = Conversions.ToString(DateTime.Parse(DateAndTime.Now.ToString(formato), formato));
 			strFecha = b;
 			SqlTransaction sqlTransaction = cnn.BeginTransaction(IsolationLevel.ReadCommitted, "InsertarGlobal");
 			sqlCommand.Connection = cnn;
@@ -106,12 +106,13 @@ namespace Funcion
 			}
 		}
 
-		private string ExecuteScalar(string sql)
+		private string ExecuteScalar(string sql, params SqlParameter[] parametros)
 		{
 			cnn = ser.Abrir();
 			try
 			{
 				cmd = new SqlCommand(sql, cnn);
+				cmd.Parameters.AddRange(parametros);
 				return Conversions.ToString(cmd.ExecuteScalar());
 			}
 			finally
@@ -133,7 +134,10 @@ namespace Funcion
 			barcodeWriter.Options = encodingOptions;
 			barcodeWriter.Format = ZXing.BarcodeFormat.QR_CODE;
 			System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
-			barcodeWriter.Write(enlace).Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+			using (System.Drawing.Bitmap bitmap = barcodeWriter.Write(enlace))
+			{
+				bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+			}
 			return memoryStream.ToArray();
 		}
 
@@ -148,7 +152,7 @@ namespace Funcion
 
 		public string VerificarComprobante(string codcomprobante1)
 		{
-			return ExecuteScalar("DECLARE @CODCOMPROBANTE AS INT,@ELECTRONICO AS INT, @ESREMISION AS INT,@CODELECTRONICO AS INT \r\nSET @CODCOMPROBANTE = " + codcomprobante1 + "\r\nSET @ELECTRONICO = (SELECT ELECTRONICO FROM TIPOCOMPROBANTE WHERE CODCOMPROBANTE = @CODCOMPROBANTE) \r\nSET @ESREMISION = (SELECT REMISION FROM TIPOCOMPROBANTE WHERE CODCOMPROBANTE = @CODCOMPROBANTE) \r\nSET @CODELECTRONICO = (SELECT MAX(D.CODCOMPROBANTE) \r\n                    FROM DETPC D \r\n                    INNER JOIN TIPOCOMPROBANTE TP ON TP.CODCOMPROBANTE = D.CODCOMPROBANTE \r\n                    WHERE ISNULL(TP.ELECTRONICO,0) = 1 AND ISNULL(TP.REMISION,0) = 1 \r\n                    GROUP BY TP.ELECTRONICO, TP.REMISION) \r\nSELECT CASE WHEN ISNULL(@ELECTRONICO,0) = 1 AND ISNULL(@ESREMISION,0) = 1 THEN \r\n@CODELECTRONICO ELSE @CODCOMPROBANTE END AS COMPROBANTE ");
+			return ExecuteScalar("DECLARE @CODCOMPROBANTE AS INT,@ELECTRONICO AS INT, @ESREMISION AS INT,@CODELECTRONICO AS INT \r\nSET @CODCOMPROBANTE = @codigo\r\nSET @ELECTRONICO = (SELECT ELECTRONICO FROM TIPOCOMPROBANTE WHERE CODCOMPROBANTE = @CODCOMPROBANTE) \r\nSET @ESREMISION = (SELECT REMISION FROM TIPOCOMPROBANTE WHERE CODCOMPROBANTE = @CODCOMPROBANTE) \r\nSET @CODELECTRONICO = (SELECT MAX(D.CODCOMPROBANTE) \r\n                    FROM DETPC D \r\n                    INNER JOIN TIPOCOMPROBANTE TP ON TP.CODCOMPROBANTE = D.CODCOMPROBANTE \r\n                    WHERE ISNULL(TP.ELECTRONICO,0) = 1 AND ISNULL(TP.REMISION,0) = 1 \r\n                    GROUP BY TP.ELECTRONICO, TP.REMISION) \r\nSELECT CASE WHEN ISNULL(@ELECTRONICO,0) = 1 AND ISNULL(@ESREMISION,0) = 1 THEN \r\n@CODELECTRONICO ELSE @CODCOMPROBANTE END AS COMPROBANTE ", new SqlParameter("@codigo", codcomprobante1));
 		}
 
 		public string recuperarImpresora(int codcomprobante, string dirip)
@@ -250,6 +254,10 @@ namespace Funcion
 				ProjectData.ClearProjectError();
 				return 0L;
 			}
+			finally
+			{
+				ser.Cerrar(ref cnn);
+			}
 		}
 
 		public string UltimoAsiento(string nombre_campo_a_buscar_maximo, string nombre_tabla, string codigo_empresa, string nombre_campo_empresa = "CODEMPRESA")
@@ -316,6 +324,7 @@ namespace Funcion
 			finally
 			{
 				dr.Close();
+				ser.Cerrar(ref cnn);
 			}
 		}
 
@@ -390,7 +399,7 @@ namespace Funcion
 			cmd = new SqlCommand(sql, cnn);
 			cmd.Parameters.AddWithValue("@usuario", nombre_usuario ?? "");
 			cmd.Parameters.AddWithValue("@password", password ?? "");
-			dr = cmd.ExecuteReader();
+			dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 			return dr;
 		}
 

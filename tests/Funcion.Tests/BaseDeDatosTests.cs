@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Funcion.Tests
@@ -26,6 +28,16 @@ namespace Funcion.Tests
             Assert.True(funcion.Insertar("DELETE FROM PC; INSERT INTO PC VALUES ('CAJA9', 3, 1)"));
             using (SqlConnection cnn = new BD.ABD().Abrir())
                 Assert.Equal(3L, Convert.ToInt64(new SqlCommand("SELECT CODSUCURSAL FROM PC WHERE IP = 'CAJA9'", cnn).ExecuteScalar()));
+            CultureInfo cultura = CultureInfo.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.True(funcion.Insertar("DELETE FROM PC"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
+            }
         }
 
         [Fact]
@@ -67,8 +79,8 @@ namespace Funcion.Tests
                 var filas = listas[i].Tables[0].Rows.Cast<DataRow>().Select(f => f["Nombre"] + "=" + f["Codigo"]).OrderBy(f => f);
                 Assert.Equal(new[] { "NO ASIGNADO=0", nombres[i] + "=1" }.OrderBy(f => f), filas);
             }
-            DataRow motivo = Assert.Single(((DataTable)funcion.MotivoEmision()).Rows.Cast<DataRow>());
-            Assert.Equal("DEVOLUCION", motivo["Nombre"]);
+            for (int i = 0; i < 3; i++)
+                Assert.Equal("DEVOLUCION", Assert.Single(((DataTable)funcion.MotivoEmision()).Rows.Cast<DataRow>())["Nombre"]);
         }
 
         [Fact]
@@ -76,10 +88,13 @@ namespace Funcion.Tests
         {
             Comprobantes();
             const string tabla = "DETPC D JOIN TIPOCOMPROBANTE TC ON TC.CODCOMPROBANTE = D.CODCOMPROBANTE";
-            DataTable grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "1", 0, Campo1: "D.IP");
-            Assert.Equal(new[] { "2 40 EPSON CAJA1 102", "6 80 PDF CAJA1 106", "7 5 PDF CAJA1 107" },
-                grilla.Rows.Cast<DataRow>().Select(f => string.Join(" ", f["CODIGO"], f["NUMCODIGO"], f["DESCRIPCION"], f["CAMPO1"], f["CAMPO5"])).OrderBy(f => f));
-            grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "2", 0, "D.CODCOMPROBANTE = 2 AND CODEMPRESA =");
+            for (int i = 0; i < 2; i++)
+            {
+                DataTable lista = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "1", 0, Campo1: "D.IP");
+                Assert.Equal(new[] { "2 40 EPSON CAJA1 102", "6 80 PDF CAJA1 106", "7 5 PDF CAJA1 107" },
+                    lista.Rows.Cast<DataRow>().Select(f => string.Join(" ", f["CODIGO"], f["NUMCODIGO"], f["DESCRIPCION"], f["CAMPO1"], f["CAMPO5"])).OrderBy(f => f));
+            }
+            DataTable grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "2", 0, "D.CODCOMPROBANTE = 2 AND CODEMPRESA =");
             Assert.Equal("OKI", Assert.Single(grilla.Rows.Cast<DataRow>())["DESCRIPCION"]);
         }
 
@@ -98,7 +113,7 @@ namespace Funcion.Tests
             Assert.Equal(6, funcion.codcomprobante_2("CAJA1", 1));
             Assert.Equal(2, funcion.codcomprobante_2("CAJA2", 1));
             Assert.Equal("EPSON ", funcion.recuperarImpresora(2, "CAJA1"));
-            Assert.Equal(222L, funcion.recuperarTimbrado("1", "2", "'CAJA2'", "2"));
+            Assert.Equal(222L, funcion.recuperarTimbrado("1", "2", "CAJA2", "2"));
             Assert.Equal(41, funcion.ultimoNumeroComprobanteMasUno(2, "CAJA1", 1));
             Assert.Equal(81, funcion.ultimoNumeroComprobanteMasUno(3, "CAJA1", 1));
         }
@@ -107,11 +122,13 @@ namespace Funcion.Tests
         public void VersionDelSistema()
         {
             Assert.True(funcion.Insertar("DELETE FROM SISTEMAS; INSERT INTO SISTEMAS VALUES (1, 'S01 ', 'CONTABILIDAD ', '2.5'), (2, 'S02', 'VENTAS', '1.0')"));
-            SqlDataReader lector = funcion.FechaSistema(1, 1);
-            Assert.True(lector.Read());
-            Assert.Equal("S01 CONTABILIDAD 2.5", string.Join(" ", lector["NUMSISTEMAS"], lector["DESSISTEMAS"], lector["NROVERSION"]));
-            Assert.False(lector.Read());
-            lector.Close();
+            for (int i = 0; i < 3; i++)
+                using (SqlDataReader lector = funcion.FechaSistema(1, 1))
+                {
+                    Assert.True(lector.Read());
+                    Assert.Equal("S01 CONTABILIDAD 2.5", string.Join(" ", lector["NUMSISTEMAS"], lector["DESSISTEMAS"], lector["NROVERSION"]));
+                    Assert.False(lector.Read());
+                }
             Assert.Equal("2", funcion.Cantidad_De_Registros_Sin_Empresa("CODSISTEMAS"));
         }
 
