@@ -88,13 +88,11 @@ namespace Funcion.Tests
         {
             Comprobantes();
             const string tabla = "DETPC D JOIN TIPOCOMPROBANTE TC ON TC.CODCOMPROBANTE = D.CODCOMPROBANTE";
-            for (int i = 0; i < 2; i++)
-            {
-                DataTable lista = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "1", 0, Campo1: "D.IP");
-                Assert.Equal(new[] { "2 40 EPSON CAJA1 102", "6 80 PDF CAJA1 106", "7 5 PDF CAJA1 107" },
-                    lista.Rows.Cast<DataRow>().Select(f => string.Join(" ", f["CODIGO"], f["NUMCODIGO"], f["DESCRIPCION"], f["CAMPO1"], f["CAMPO5"])).OrderBy(f => f));
-            }
-            DataTable grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "2", 0, "D.CODCOMPROBANTE = 2 AND CODEMPRESA =");
+            funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "1", 0);
+            DataTable grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "1", 0, Campo1: "D.IP");
+            Assert.Equal(new[] { "2 40 EPSON CAJA1 102", "6 80 PDF CAJA1 106", "7 5 PDF CAJA1 107" },
+                grilla.Rows.Cast<DataRow>().Select(f => string.Join(" ", f["CODIGO"], f["NUMCODIGO"], f["DESCRIPCION"], f["CAMPO1"], f["CAMPO5"])).OrderBy(f => f));
+            grilla = funcion.CargarBuscadorGrilla_Dig(tabla, "D.CODCOMPROBANTE", "D.ULTIMO", "D.IMPRESORA", "2", 0, "D.CODCOMPROBANTE = 2 AND CODEMPRESA =");
             Assert.Equal("OKI", Assert.Single(grilla.Rows.Cast<DataRow>())["DESCRIPCION"]);
         }
 
