@@ -81,8 +81,7 @@ namespace Funcion
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
-				Interaction.MsgBox(ex2.ToString(), MsgBoxStyle.OkOnly, null);
+				Interaction.MsgBox(ex.ToString(), MsgBoxStyle.OkOnly, null);
 				try
 				{
 					sqlTransaction.Rollback("InsertarGlobal");
@@ -191,7 +190,7 @@ namespace Funcion
 
 		public bool esElectronico(int codcomprobante)
 		{
-			if (Conversions.ToBoolean(ExecuteScalar("SELECT ISNULL(ELECTRONICO,0) FROM TIPOCOMPROBANTE WHERE CODCOMPROBANTE = " + Conversions.ToString(codcomprobante))) == Conversions.ToBoolean("1"))
+			if (Conversions.ToBoolean(ExecuteScalar("SELECT ISNULL(ELECTRONICO,0) FROM TIPOCOMPROBANTE WHERE CODCOMPROBANTE = " + Conversions.ToString(codcomprobante))))
 			{
 				return true;
 			}
@@ -249,8 +248,7 @@ namespace Funcion
 			catch (Exception ex2)
 			{
 				ProjectData.SetProjectError(ex2);
-				Exception ex3 = ex2;
-				Interaction.MsgBox(ex3.ToString(), MsgBoxStyle.OkOnly, null);
+				Interaction.MsgBox(ex2.ToString(), MsgBoxStyle.OkOnly, null);
 				ProjectData.ClearProjectError();
 				return 0L;
 			}
@@ -277,9 +275,8 @@ namespace Funcion
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				string result = Conversions.ToString(0);
 				ProjectData.ClearProjectError();
-				return result;
+				return "0";
 			}
 			finally
 			{
@@ -378,9 +375,8 @@ namespace Funcion
 				catch (Exception ex3)
 				{
 					ProjectData.SetProjectError(ex3);
-					string result2 = " ";
 					ProjectData.ClearProjectError();
-					return result2;
+					return " ";
 				}
 			}
 			finally
@@ -446,9 +442,8 @@ namespace Funcion
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				string result = Conversions.ToString(0);
 				ProjectData.ClearProjectError();
-				return result;
+				return "0";
 			}
 			finally
 			{
@@ -473,9 +468,8 @@ namespace Funcion
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				string result = Conversions.ToString(0);
 				ProjectData.ClearProjectError();
-				return result;
+				return "0";
 			}
 			finally
 			{
@@ -500,9 +494,8 @@ namespace Funcion
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				string result = Conversions.ToString(0);
 				ProjectData.ClearProjectError();
-				return result;
+				return "0";
 			}
 			finally
 			{
