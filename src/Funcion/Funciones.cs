@@ -12,7 +12,6 @@ namespace Funcion
     {
         public DataTable CargarBuscadorGrilla_Dig(string nombre_tabla, string nombre_codigo, string nombre_numcodigo, string nombre_descripcion, string EmpCodigo, int Orden, string sentencia_where = "", string groupby = "", string having = "", string ordenby = "", string Campo1 = "", string Campo2 = "", string Campo3 = "", string Campo4 = "")
         {
-            DataTable Table = null;
             try
             {
                 dt.Rows.Clear();
@@ -48,8 +47,7 @@ namespace Funcion
                 da = new SqlDataAdapter(sql, cnn);
                 da.SelectCommand.CommandTimeout = 100000000;                
                 da.Fill(dt);
-                Table = dt;
-                return Table;
+                return dt;
 
 
             }
@@ -62,7 +60,7 @@ namespace Funcion
             {
                 ser.Cerrar(ref cnn);
             }
-            return Table;
+            return null;
         }
 
         public string Descripcion_Tabla_sin_Empresa(string nombre_campo, string nombre_tabla, string campo_buscado, string variable_ingresada)
@@ -85,12 +83,11 @@ namespace Funcion
                 }
                 catch (Exception ex)
                 {
-                    return Convert.ToString(0);
+                    return "0";
                 }
                 finally
                 {
                     dr.Close();
-                    ser.Cerrar(ref cnn);
                     ser.Cerrar(ref cnn);
                 }
 
@@ -102,14 +99,13 @@ namespace Funcion
 
             }
             finally { ser.Cerrar(ref cnn); }
-            return Convert.ToString(0);
+            return "0";
         }
 
         public DataSet TipoIdentificacion()
         {
 
             DataTable dt = new DataTable("Table");
-            cnn = new SqlConnection();
             cnn = ser.Abrir();
             sql = "";
             sql = "select rtrim(DESCRIPCION) as Nombre, CODIDENTIFICACION as Codigo from TIPOIDENTIFICACION  ORDER BY CODIGO";
@@ -170,7 +166,7 @@ namespace Funcion
             }
             else
             {
-                return Conversions.ToString(0);
+                return "0";
             }
         }
 
@@ -197,7 +193,6 @@ namespace Funcion
         {
 
             DataTable dt = new DataTable("Table");
-            cnn = new SqlConnection();
             cnn = ser.Abrir();
             sql = "";
             sql = "select rtrim(DESTIPOPAGODE) as Nombre, CODTIPOPAGODE as Codigo from TIPOPAGODE  ORDER BY CODIGO";
@@ -220,7 +215,6 @@ namespace Funcion
         {
 
             DataTable dt = new DataTable("Table");
-            cnn = new SqlConnection();
             cnn = ser.Abrir();
             sql = "";
             sql = "select rtrim(DESTIPOTARJETADE) as Nombre, CODTIPOTARJETADE as Codigo from TIPOTARJETADE  ORDER BY CODIGO";
@@ -244,7 +238,6 @@ namespace Funcion
         {
 
             DataTable dt = new DataTable("Table");
-            cnn = new SqlConnection();
             cnn = ser.Abrir();
             sql = "";
             sql = "select rtrim(DESPROCESADORATARJETA) as Nombre, CODPROCESADORATARJETA as Codigo from PROCESADORATARJETA  ORDER BY CODIGO";
@@ -306,7 +299,6 @@ namespace Funcion
         public object MotivoEmision()
         {
             DataTable dt = new DataTable("Table");
-            cnn = new SqlConnection();
             cnn = ser.Abrir();
             sql = "";
             sql = "select rtrim(DESMOTIVOEMISION) as Nombre, CODMOTIVOEMISION as Codigo from MOTIVOEMISION WHERE CODTIPOMOTIVO = 7 ORDER BY CODIGO";
