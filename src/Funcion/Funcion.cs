@@ -285,12 +285,12 @@ namespace Funcion
 			}
 		}
 
-		public bool FechaEnPeriodo(string Fecha_A_Analizar, long Codgio_Empresa)
+		public bool FechaEnPeriodo(string Fecha_A_Analizar, long Codigo_Empresa)
 		{
-			DateTime dateTime = Conversions.ToDate(Periodo_Fecha_Inicio(Codgio_Empresa));
-			DateTime dateTime2 = Conversions.ToDate(Periodo_Fecha_Fin(Codgio_Empresa));
-			DateTime dateTime3 = Conversions.ToDate(Fecha_A_Analizar);
-			if (DateTime.Compare(dateTime3, dateTime) >= 0 && DateTime.Compare(dateTime3, dateTime2) <= 0)
+			DateTime inicio = Conversions.ToDate(Periodo_Fecha_Inicio(Codigo_Empresa));
+			DateTime fin = Conversions.ToDate(Periodo_Fecha_Fin(Codigo_Empresa));
+			DateTime fechaAnalizada = Conversions.ToDate(Fecha_A_Analizar);
+			if (DateTime.Compare(fechaAnalizada, inicio) >= 0 && DateTime.Compare(fechaAnalizada, fin) <= 0)
 			{
 				return true;
 			}
@@ -299,7 +299,7 @@ namespace Funcion
 
 		public long MaximoMas1(string nombre_campo, string nombre_tabla, SqlConnection numcnn)
 		{
-			long num = 1L;
+			long siguiente = 1L;
 			ser = new BD.ABD();
 			cnn = ser.Abrir();
 			sql = "";
@@ -309,14 +309,14 @@ namespace Funcion
 			try
 			{
 				dr.Read();
-				num = Conversions.ToLong(Operators.AddObject(dr["maximo"], 1));
-				return num;
+				siguiente = Conversions.ToLong(Operators.AddObject(dr["maximo"], 1));
+				return siguiente;
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				ProjectData.ClearProjectError();
-				return num;
+				return siguiente;
 			}
 			finally
 			{
@@ -340,8 +340,8 @@ namespace Funcion
 					try
 					{
 						dr.Read();
-						string text = Conversions.ToString(dr["Resultado"]);
-						if (Operators.CompareString(text, "", TextCompare: false) != 0 | !(Conversions.ToDouble(text) == 0.0))
+						string resultado = Conversions.ToString(dr["Resultado"]);
+						if (Operators.CompareString(resultado, "", TextCompare: false) != 0 | !(Conversions.ToDouble(resultado) == 0.0))
 						{
 							return " Compras";
 						}
@@ -359,8 +359,8 @@ namespace Funcion
 					try
 					{
 						dr.Read();
-						string text2 = Conversions.ToString(dr["Resultado"]);
-						if (Operators.CompareString(text2, "", TextCompare: false) != 0 | !(Conversions.ToDouble(text2) == 0.0))
+						string resultado = Conversions.ToString(dr["Resultado"]);
+						if (Operators.CompareString(resultado, "", TextCompare: false) != 0 | !(Conversions.ToDouble(resultado) == 0.0))
 						{
 							return " Ventas";
 						}
@@ -516,8 +516,8 @@ namespace Funcion
 				checked
 				{
 					temp = 0;
-					int num = Strings.Len(objeto) - 1;
-					while (temp <= num)
+					int ultimo = Strings.Len(objeto) - 1;
+					while (temp <= ultimo)
 					{
 						if (Operators.CompareString(objeto.Substring(temp, 1), ",", TextCompare: false) == 0)
 						{
@@ -570,8 +570,8 @@ namespace Funcion
 				checked
 				{
 					temp = 0;
-					int num = Strings.Len(objeto) - 1;
-					while (temp <= num)
+					int ultimo = Strings.Len(objeto) - 1;
+					while (temp <= ultimo)
 					{
 						if (Operators.CompareString(objeto.Substring(temp, 1), ",", TextCompare: false) == 0)
 						{
@@ -624,8 +624,8 @@ namespace Funcion
 				checked
 				{
 					temp = 0;
-					int num = Strings.Len(objeto) - 1;
-					while (temp <= num)
+					int ultimo = Strings.Len(objeto) - 1;
+					while (temp <= ultimo)
 					{
 						if (Operators.CompareString(objeto.Substring(temp, 1), ",", TextCompare: false) == 0)
 						{
